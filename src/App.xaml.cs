@@ -1,0 +1,9 @@
+using System.Media;
+using System.Windows;
+
+namespace GreenCord__Client_
+{
+    public partial class App : Application
+    {
+    }
+}

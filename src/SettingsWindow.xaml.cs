@@ -1,0 +1,111 @@
+using Microsoft.Win32;
+using System;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Media.Media3D;
+
+namespace GreenCord__Client_
+{
+    public partial class SettingsWindow : Window
+    {
+        public string NewDisplayName { get; private set; }
+        public string NewAvatarBase64 { get; private set; }
+        /// <summary>
+        /// Stays None when the window is closed with the close button, so the caller can tell that
+        /// nothing was asked for.
+        /// </summary>
+        public SettingsResult Result { get; private set; } = SettingsResult.None;
+        private readonly string _originalDisplayName;
+
+        public SettingsWindow(string currentDisplayName, string currentUsername, string avatarUrl, string serverIp)
+        {
+            InitializeComponent();
+            _originalDisplayName = currentDisplayName;
+            // Starts as the current name so the caller reads an unchanged value unless a valid new
+            // name is saved.
+            NewDisplayName = currentDisplayName;
+
+            DisplayNameTextBox.Text = currentDisplayName;
+            UsernameTextBox.Text = currentUsername;
+
+            if (!string.IsNullOrEmpty(avatarUrl))
+            {
+                try
+                {
+                    // A bad or unreachable URI leaves the placeholder image; the window still
+                    // opens.
+                    AvatarImage.ImageSource = new BitmapImage(new Uri(avatarUrl, UriKind.Absolute));
+                }
+                catch { /* ignore */ }
+            }
+
+            // Обновляем информацию о версии, добавляя IP
+            string version = "Alpha-Version 0.3";
+            string appPath = AppContext.BaseDirectory;
+            VersionInfoText.Text = $"Версия: {version} | Путь: {appPath}\nПодключен к: {serverIp} | Логин: {currentUsername}";
+        }
+
+        private void CloseButton_Click(object sender, RoutedEventArgs e) => Close();
+
+        private void ChangeAvatarButton_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new OpenFileDialog { Filter = "Изображения (*.png;*.jpg;*.jpeg)|*.png;*.jpg;*.jpeg" };
+            if (dialog.ShowDialog() == true)
+            {
+                try
+                {
+                    var bytes = File.ReadAllBytes(dialog.FileName);
+                    // Set before decoding, so an unreadable image file still leaves its Base64 in
+                    // NewAvatarBase64 after the error message.
+                    NewAvatarBase64 = Convert.ToBase64String(bytes);
+                    BitmapImage newImage = new BitmapImage();
+                    newImage.BeginInit();
+                    newImage.StreamSource = new MemoryStream(bytes);
+                    newImage.EndInit();
+                    AvatarImage.ImageSource = newImage;
+                    MessageBox.Show("Аватар выбран. Изменения будут применены после закрытия окна.", "Информация", MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show($"Ошибка обработки изображения: {ex.Message}", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+            }
+        }
+
+        private void SaveDisplayNameButton_Click(object sender, RoutedEventArgs e)
+        {
+            string newName = DisplayNameTextBox.Text.Trim();
+            // Length is checked after trimming: "  ab  " is rejected as 2 characters.
+            if (string.IsNullOrWhiteSpace(newName) || newName.Length < 3 || newName.Length > 16)
+            {
+                MessageBox.Show("Имя должно содержать от 3 до 16 символов.", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            NewDisplayName = newName;
+            MessageBox.Show("Имя сохранено и будет применено после закрытия этого окна.", "Успех", MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+
+        private void ChangeServerButton_Click(object sender, RoutedEventArgs e)
+        {
+            Result = SettingsResult.ChangeServer;
+            // Setting DialogResult closes the window and makes ShowDialog return true; the caller
+            // then reads Result.
+            DialogResult = true;
+        }
+
+        private void LogoutButton_Click(object sender, RoutedEventArgs e)
+        {
+            Result = SettingsResult.Logout;
+            DialogResult = true;
+        }
+
+        private void ExitAppButton_Click(object sender, RoutedEventArgs e)
+        {
+            Result = SettingsResult.Exit;
+            DialogResult = true;
+        }
+    }
+}
