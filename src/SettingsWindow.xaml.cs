@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.Windows;
@@ -108,4 +109,9 @@ namespace GreenCord__Client_
             DialogResult = true;
         }
     }
+
+    /// <summary>
+    /// None is the enum's default value.
+    /// </summary>
+    public enum SettingsResult { None, Logout, ChangeServer, Exit }
 }
