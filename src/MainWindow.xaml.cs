@@ -53,7 +53,7 @@ namespace GreenCord__Client_
         private readonly string[] _forbiddenWords = { "fuck", "dildo", "dick" };
         private readonly ObservableCollection<ChatMessage> _chatMessages = new ObservableCollection<ChatMessage>();
         private readonly ObservableCollection<User> _dialogs = new ObservableCollection<User>();
-        private bool _isPlaceholderActive = false;
+        private bool _isPlaceholderActive = true;
 
         private const string SETTINGS_FILE = "client_settings.json";
 

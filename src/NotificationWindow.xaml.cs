@@ -25,10 +25,10 @@ namespace GreenCord__Client_
 
             try
             {
-                // avatarUrl is treated as a URI here, and any value that is not a URI is ignored,
-                // leaving the ellipse without a picture.
+                // avatarUrl holds the avatar as Base64; with none the ellipse stays without a
+                // picture.
                 if (!string.IsNullOrEmpty(avatarUrl))
-                    AvatarImage.ImageSource = new BitmapImage(new Uri(avatarUrl));
+                    AvatarImage.ImageSource = (System.Windows.Media.ImageSource)new Base64ToImageSourceConverter().Convert(avatarUrl, null, null, null);
             }
             catch { }
             var primaryScreen = Screen.PrimaryScreen;

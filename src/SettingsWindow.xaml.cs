@@ -32,16 +32,8 @@ namespace GreenCord__Client_
             DisplayNameTextBox.Text = currentDisplayName;
             UsernameTextBox.Text = currentUsername;
 
-            if (!string.IsNullOrEmpty(avatarUrl))
-            {
-                try
-                {
-                    // A bad or unreachable URI leaves the placeholder image; the window still
-                    // opens.
-                    AvatarImage.ImageSource = new BitmapImage(new Uri(avatarUrl, UriKind.Absolute));
-                }
-                catch { /* ignore */ }
-            }
+            // The avatar is Base64; an empty or unreadable one shows the default picture.
+            AvatarImage.ImageSource = (ImageSource)new Base64ToImageSourceConverter().Convert(avatarUrl, null, null, null);
 
             // Обновляем информацию о версии, добавляя IP
             string version = "Alpha-Version 0.3";
@@ -59,13 +51,12 @@ namespace GreenCord__Client_
                 try
                 {
                     var bytes = File.ReadAllBytes(dialog.FileName);
-                    // Set before decoding, so an unreadable image file still leaves its Base64 in
-                    // NewAvatarBase64 after the error message.
-                    NewAvatarBase64 = Convert.ToBase64String(bytes);
                     BitmapImage newImage = new BitmapImage();
                     newImage.BeginInit();
                     newImage.StreamSource = new MemoryStream(bytes);
                     newImage.EndInit();
+                    // Set only once decoding succeeds, so an unreadable file is never sent.
+                    NewAvatarBase64 = Convert.ToBase64String(bytes);
                     AvatarImage.ImageSource = newImage;
                     MessageBox.Show("Аватар выбран. Изменения будут применены после закрытия окна.", "Информация", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
