@@ -134,8 +134,9 @@ namespace GreenCord__Client_
                 switch (settingsWindow.Result)
                 {
                     case SettingsResult.Logout:
-                        _client?.Close();
-                        ShowScreen(ScreenType.Login, "Вы вышли из аккаунта.");
+                        // A new connection to the same server starts logged out; it closes the old
+                        // one and shows the login screen.
+                        ConnectButton_Click(sender, e);
                         break;
                     case SettingsResult.ChangeServer:
                         _client?.Close();
@@ -262,6 +263,7 @@ namespace GreenCord__Client_
             try
             {
                 ConnectionStatusText.Text = "Подключение...";
+                _client?.Close();
                 _client = new TcpClient();
                 await _client.ConnectAsync(_serverIp, port);
                 var stream = _client.GetStream();
@@ -271,7 +273,7 @@ namespace GreenCord__Client_
                 SaveSettings(_serverIp, PortTextBox.Text);
                 _ = Task.Run(ListenForServerMessages);
             }
-            catch (Exception) { ConnectionStatusText.Text = "Ошибка подключения к серверу."; }
+            catch (Exception) { _client.Close(); ShowScreen(ScreenType.Connection, "Ошибка подключения к серверу."); }
         }
         /// <summary>
         /// The protocol is one JSON object per line. Nothing is sent when there is no writer or the
@@ -293,11 +295,12 @@ namespace GreenCord__Client_
         /// <summary>
         /// Reads lines until the stream ends, which ReadLineAsync reports as null, or an error
         /// occurs. Each line is parsed off the UI thread and handled on it. However the loop ends,
-        /// the finally block shows the connection screen, including after a deliberate Close from
-        /// logout.
+        /// the finally block shows the connection screen, unless a newer connection has replaced
+        /// this one, as logout does.
         /// </summary>
         private async Task ListenForServerMessages()
         {
+            var client = _client;
             try
             {
                 while (_client != null && _client.Connected)
@@ -310,7 +313,7 @@ namespace GreenCord__Client_
                 }
             }
             catch (Exception) { }
-            finally { ShowScreen(ScreenType.Connection, "Соединение с сервером потеряно."); }
+            finally { if (client == _client) ShowScreen(ScreenType.Connection, "Соединение с сервером потеряно."); }
         }
 
 
@@ -574,6 +577,14 @@ namespace GreenCord__Client_
 
                 await SendMessage(new { type = "send_message", recipient = _currentChatPartner, content = content });
             }
+        }
+        /// <summary>
+        /// "Написать сообщение..." is a hint put in as text when a chat is opened; it is cleared
+        /// as soon as the box takes focus, so it is never sent or typed into.
+        /// </summary>
+        private void MessageInputBox_GotFocus(object sender, RoutedEventArgs e)
+        {
+            if (MessageInputBox.Text == "Написать сообщение...") MessageInputBox.Clear();
         }
         private async void ChatHeader_MouseDown(object sender, MouseButtonEventArgs e)
         {
