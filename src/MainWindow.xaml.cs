@@ -45,7 +45,7 @@ namespace GreenCord__Client_
 
         private string _currentUserNickname;
         private string _currentUserDisplayName;
-        private string _currentUserAvatarUrl;
+        private string _currentUserAvatarBase64;
         private string _currentChatPartner;
         private List<User> _searchResults;
         private string _serverIp;
@@ -127,7 +127,7 @@ namespace GreenCord__Client_
         /// </summary>
         private async void SettingsButton_Click(object sender, RoutedEventArgs e)
         {
-            var settingsWindow = new SettingsWindow(_currentUserDisplayName, _currentUserNickname, _currentUserAvatarUrl, _serverIp) { Owner = this };
+            var settingsWindow = new SettingsWindow(_currentUserDisplayName, _currentUserNickname, _currentUserAvatarBase64, _serverIp) { Owner = this };
 
             if (settingsWindow.ShowDialog() == true)
             {
@@ -244,12 +244,12 @@ namespace GreenCord__Client_
 
         // Уведомления
 
-        private void TriggerNotification(string title, string message, string avatarUrl)
+        private void TriggerNotification(string title, string message, string avatarBase64)
         {
             Dispatcher.Invoke(() =>
             {
                 var notificationWindow = new NotificationWindow();
-                notificationWindow.ShowNotification(title, message, avatarUrl);
+                notificationWindow.ShowNotification(title, message, avatarBase64);
             });
         }
 
@@ -338,13 +338,13 @@ namespace GreenCord__Client_
                 case "login_success":
                     _currentUserNickname = response["nickname"]?.ToString();
                     _currentUserDisplayName = response["displayName"]?.ToString();
-                    // The avatar is held as a base64 string, despite the field name, and is
-                    // decoded through the same converter the XAML bindings use.
-                    _currentUserAvatarUrl = response["avatar_base64"]?.ToString();
+                    // The avatar is held as a base64 string and is decoded through the same
+                    // converter the XAML bindings use.
+                    _currentUserAvatarBase64 = response["avatar_base64"]?.ToString();
 
 
                     var converter = new Base64ToImageSourceConverter();
-                    MyAvatarImage.Source = (System.Windows.Media.ImageSource)converter.Convert(_currentUserAvatarUrl, null, null, null);
+                    MyAvatarImage.Source = (System.Windows.Media.ImageSource)converter.Convert(_currentUserAvatarBase64, null, null, null);
 
                     ShowScreen(ScreenType.Main);
                     SendMessage(new { type = "get_dialogs" });
@@ -357,7 +357,7 @@ namespace GreenCord__Client_
                             if (passChangeWindow.ShowDialog() == true)
                             {
                                 await SendMessage(new { type = "force_password_update", new_password = passChangeWindow.NewPassword });
-                                TriggerNotification("Успех", "Пароль успешно изменен.", _currentUserAvatarUrl);
+                                TriggerNotification("Успех", "Пароль успешно изменен.", _currentUserAvatarBase64);
                             }
                             else
                             {
@@ -405,7 +405,7 @@ namespace GreenCord__Client_
                         // A sender missing from the dialog list means a new conversation, so the
                         // list is requested again. The notification then has no avatar.
                         var sender = _dialogs.FirstOrDefault(u => u.Nickname == message.AuthorUsername);
-                        var avatarUrl = sender?.AvatarBase64;
+                        var avatarBase64 = sender?.AvatarBase64;
                         if (sender == null)
                         {
                             SendMessage(new { type = "get_dialogs" });
@@ -421,7 +421,7 @@ namespace GreenCord__Client_
                         }
                         if (!this.IsActive || message.AuthorUsername != _currentChatPartner)
                         {
-                            TriggerNotification(message.Author, message.Content, avatarUrl);
+                            TriggerNotification(message.Author, message.Content, avatarBase64);
                         }
                     }
                     break;
@@ -440,7 +440,7 @@ namespace GreenCord__Client_
 
                     if (nickChanged == _currentUserNickname) {
                             _currentUserDisplayName = newDisplayName;
-                            TriggerNotification("Успех", "Ваше имя было изменено.", _currentUserAvatarUrl);
+                            TriggerNotification("Успех", "Ваше имя было изменено.", _currentUserAvatarBase64);
                     }
 
                     // Dialog entries carry names and avatars, so any name or avatar change, own or
@@ -454,7 +454,7 @@ namespace GreenCord__Client_
 
                     if (nick == _currentUserNickname)
                     {
-                        _currentUserAvatarUrl = newAvatar;
+                        _currentUserAvatarBase64 = newAvatar;
 
                         MyAvatarImage.Source = (System.Windows.Media.ImageSource)new Base64ToImageSourceConverter().Convert(newAvatar, null, null, null);
                         TriggerNotification("Успех", "Ваш аватар был изменен.", newAvatar);

@@ -18,17 +18,16 @@ namespace GreenCord__Client_
         /// in from above the screen edge, stays for 3 s, then slides out and closes itself once the
         /// exit animation completes.
         /// </summary>
-        public async void ShowNotification(string title, string message, string avatarUrl)
+        public async void ShowNotification(string title, string message, string avatarBase64)
         {
             TitleText.Text = title;
             MessageText.Text = message;
 
             try
             {
-                // avatarUrl holds the avatar as Base64; with none the ellipse stays without a
-                // picture.
-                if (!string.IsNullOrEmpty(avatarUrl))
-                    AvatarImage.ImageSource = (System.Windows.Media.ImageSource)new Base64ToImageSourceConverter().Convert(avatarUrl, null, null, null);
+                // With no avatar the ellipse stays without a picture.
+                if (!string.IsNullOrEmpty(avatarBase64))
+                    AvatarImage.ImageSource = (System.Windows.Media.ImageSource)new Base64ToImageSourceConverter().Convert(avatarBase64, null, null, null);
             }
             catch { }
             var primaryScreen = Screen.PrimaryScreen;

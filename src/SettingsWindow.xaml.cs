@@ -21,7 +21,7 @@ namespace GreenCord__Client_
         public SettingsResult Result { get; private set; } = SettingsResult.None;
         private readonly string _originalDisplayName;
 
-        public SettingsWindow(string currentDisplayName, string currentUsername, string avatarUrl, string serverIp)
+        public SettingsWindow(string currentDisplayName, string currentUsername, string avatarBase64, string serverIp)
         {
             InitializeComponent();
             _originalDisplayName = currentDisplayName;
@@ -33,7 +33,7 @@ namespace GreenCord__Client_
             UsernameTextBox.Text = currentUsername;
 
             // The avatar is Base64; an empty or unreadable one shows the default picture.
-            AvatarImage.ImageSource = (ImageSource)new Base64ToImageSourceConverter().Convert(avatarUrl, null, null, null);
+            AvatarImage.ImageSource = (ImageSource)new Base64ToImageSourceConverter().Convert(avatarBase64, null, null, null);
 
             // Обновляем информацию о версии, добавляя IP
             string version = "Alpha-Version 0.3";
